@@ -35,11 +35,13 @@ public readonly struct DateOnly : IComparable<DateOnly>, IEquatable<DateOnly>, I
 
     public override int GetHashCode() => _date.GetHashCode();
 
-    public override string ToString() => _date.ToString("d");
+    /// <summary>Without a format, the short date pattern, as DateOnly does.</summary>
+    public override string ToString() => ToString(null, null);
 
-    public string ToString(string? format) => _date.ToString(format);
+    public string ToString(string? format) => ToString(format, null);
 
-    public string ToString(string? format, IFormatProvider? provider) => _date.ToString(format, provider);
+    public string ToString(string? format, IFormatProvider? provider) =>
+        _date.ToString(string.IsNullOrEmpty(format) ? "d" : format, provider);
 
     public static bool operator ==(DateOnly left, DateOnly right) => left._date == right._date;
 

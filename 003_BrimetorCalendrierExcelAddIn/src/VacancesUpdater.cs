@@ -1,4 +1,3 @@
-using AddIn;
 using Brimetor.Calendrier.Data;
 using Serilog;
 
@@ -36,7 +35,7 @@ internal static class VacancesUpdater
 
             // The raw JSON that was validated is what gets stored; a false result means the
             // published revision is not newer than the installed one.
-            if (!VacancesStore.SaveIfNewer(json, donnees))
+            if (!AddIn.VacancesStore!.SaveIfNewer(json, donnees))
             {
                 Log.Information("School holidays update: already up to date (published revision {Revision})", donnees.Revision);
                 return VacancesUpdateStatus.UpToDate;

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Xml.Linq;
 using Xunit;
 
@@ -47,7 +46,7 @@ public sealed class RegistrarTests : IDisposable
         var process = Run("install", "/addins/a.xll");
 
         Assert.Equal(1, process.ExitCode);
-        Assert.StartsWith("Usage: Registrar", process.StandardError.ReadToEnd());
+        Assert.StartsWith("Usage: Registrar", process.Error);
     }
 
     private string OptionsFolder(string version) =>
@@ -57,17 +56,6 @@ public sealed class RegistrarTests : IDisposable
         XDocument.Load(Path.Combine(OptionsFolder(version), "values.xml")).Root!.Elements("value")
             .ToDictionary(v => (string)v.Attribute("name")!, v => v.Value);
 
-    private Process Run(params string[] args)
-    {
-        var start = new ProcessStartInfo("mono", $"Registrar.exe {string.Join(" ", args)}")
-        {
-            UseShellExecute = false,
-            RedirectStandardError = true,
-            WorkingDirectory = Path.GetDirectoryName(typeof(RegistrarTests).Assembly.Location),
-        };
-        start.EnvironmentVariables["HOME"] = _home;
-        var process = Process.Start(start)!;
-        process.WaitForExit();
-        return process;
-    }
+    private (int ExitCode, string Output, string Error) Run(params string[] args) =>
+        MonoProcess.Run("Registrar.exe " + string.Join(" ", args), new() { ["HOME"] = _home });
 }

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using Brimetor.Calendrier.Data;
 using Xunit;
 
@@ -60,17 +59,9 @@ public sealed class SettingsDatabaseTests : IDisposable
     [Fact]
     public void TheExamplePrintsTheHolidaysFromTheDatabaseThatItCreates()
     {
-        var start = new ProcessStartInfo("mono", $"BrimetorCalendrier.Example.exe \"{Database.FilePath}\" 2026 2026-02-10 A")
-        {
-            UseShellExecute = false,
-            RedirectStandardOutput = true,
-            WorkingDirectory = Path.GetDirectoryName(typeof(SettingsDatabaseTests).Assembly.Location),
-        };
-        using var process = Process.Start(start)!;
-        var output = process.StandardOutput.ReadToEnd();
-        process.WaitForExit();
+        var (exitCode, output, _) = MonoProcess.Run($"BrimetorCalendrier.Example.exe \"{Database.FilePath}\" 2026 2026-02-10 A");
 
-        Assert.Equal(0, process.ExitCode);
+        Assert.Equal(0, exitCode);
         Assert.Contains("version 2", output);
         Assert.Contains("2026-05-25 Lundi de Pentecôte", output);
         Assert.Contains("Vacances zone A le 2026-02-10 : Hiver", output);
