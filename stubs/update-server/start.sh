@@ -10,7 +10,7 @@ here=$(cd "$(dirname "$0")" && pwd)
 state=/var/lib/brimetor-update-server
 host=downloads.brimetor.example
 
-if [ -f "$state/pid" ] && kill -0 "$(cat "$state/pid")" 2>/dev/null; then
+if [ -f "$state/pid" ] && grep -qs s_server "/proc/$(cat "$state/pid")/cmdline"; then
   exit 0
 fi
 
