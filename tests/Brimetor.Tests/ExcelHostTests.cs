@@ -14,7 +14,7 @@ public sealed class ExcelHostTests : IDisposable
     {
         Excel();
 
-        var log = string.Concat(Directory.GetFiles(Path.Combine(_home, "Brimetor", "Calendrier.ExcelAddIn", "logs")).Select(File.ReadAllText));
+        var log = MonoProcess.ReadLog(_home);
         Assert.Contains("[INF] Add-in 1.0.0.0 starting. Excel 16", log);
         Assert.Contains("Loaded 12 public holiday rules", log);
         Assert.Contains("School holidays loaded from embedded: revision 1, coverage 9 zones, 2025-09-02 to 2027-06-30", log);
@@ -52,8 +52,7 @@ public sealed class ExcelHostTests : IDisposable
         Assert.Equal(["Hiver", "", "FALSE", "#N/A", "#N/A", "#N/A", "#VALUE!"], output.Where(l => !l.StartsWith("[barre d'état]")));
         Assert.Equal(2, output.Count(l => l.StartsWith("[barre d'état] VACANCES.")));
         Assert.Contains("[barre d'état] VACANCES.NOM : la date", output.SkipWhile(l => l != "#N/A").ElementAt(1));
-        var log = File.ReadAllText(Directory.GetFiles(Path.Combine(_home, "Brimetor", "Calendrier.ExcelAddIn", "logs")).Single());
-        Assert.Contains("[WRN] VACANCES.NOM(2026-02-10, 'D'): Zone inconnue : 'D'.", log);
+        Assert.Contains("[WRN] VACANCES.NOM(2026-02-10, 'D'): Zone inconnue : 'D'.", MonoProcess.ReadLog(_home));
     }
 
     [Fact]
@@ -69,10 +68,7 @@ public sealed class ExcelHostTests : IDisposable
 
     private string[] Excel(params string[] lines)
     {
-        var (exitCode, output, error) = MonoProcess.Run(
-            "ExcelHost.exe Brimetor.Calendrier.ExcelAddIn.dna",
-            new() { ["XDG_DATA_HOME"] = _home, ["HOME"] = _home },
-            lines);
+        var (exitCode, output, error) = MonoProcess.RunExcel(_home, lines);
         Assert.True(exitCode == 0, error);
         return output.Split([Environment.NewLine], StringSplitOptions.None).Reverse().SkipWhile(l => l.Length == 0).Reverse().ToArray();
     }

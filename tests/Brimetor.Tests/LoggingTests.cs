@@ -30,10 +30,6 @@ public sealed class LoggingTests(AddInFixture addIn)
         Assert.Contains(nameof(EachFailureIsLoggedOnceArgumentErrorsAsWarningsOthersAsErrorsWithTheirStack), log[error + 2]);
     }
 
-    private List<string> Log()
-    {
-        var file = Directory.GetFiles(Path.Combine(addIn.DataFolder, "logs")).Single();
-        using var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
-        return reader.ReadToEnd().Split([Environment.NewLine], StringSplitOptions.None).ToList();
-    }
+    private List<string> Log() =>
+        MonoProcess.ReadLog(addIn.Folder).Split([Environment.NewLine], StringSplitOptions.None).ToList();
 }

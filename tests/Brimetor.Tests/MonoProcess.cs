@@ -33,4 +33,16 @@ internal static class MonoProcess
         process.WaitForExit();
         return (process.ExitCode, output, error.Result);
     }
+
+    /// <summary>Runs the add-in in the Excel stand-in, with its files under home.</summary>
+    public static (int ExitCode, string Output, string Error) RunExcel(string home, IEnumerable<string>? input = null) =>
+        Run("ExcelHost.exe Brimetor.Calendrier.ExcelAddIn.dna", new() { ["XDG_DATA_HOME"] = home, ["HOME"] = home }, input);
+
+    /// <summary>The add-in's log under home, read while the add-in may still be writing it.</summary>
+    public static string ReadLog(string home) => string.Concat(
+        Directory.GetFiles(Path.Combine(home, "Brimetor", "Calendrier.ExcelAddIn", "logs")).Select(file =>
+        {
+            using var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+            return reader.ReadToEnd();
+        }));
 }

@@ -44,9 +44,9 @@ public sealed class UpdateTests(AddInFixture addIn)
         var policies = Directory.CreateDirectory(Path.Combine(home, ".mono", "registry", "CurrentUser", "software", "policies", "brimetor")).FullName;
         File.WriteAllText(Path.Combine(policies, "values.xml"), """<values><value name="CheckForSoftwareUpdates" type="int">0</value></values>""");
 
-        Assert.Equal(0, MonoProcess.Run("ExcelHost.exe Brimetor.Calendrier.ExcelAddIn.dna", new() { ["XDG_DATA_HOME"] = home, ["HOME"] = home }).ExitCode);
+        Assert.Equal(0, MonoProcess.RunExcel(home).ExitCode);
 
-        var log = File.ReadAllText(Directory.GetFiles(Path.Combine(home, "Brimetor", "Calendrier.ExcelAddIn", "logs")).Single());
+        var log = MonoProcess.ReadLog(home);
         Assert.Contains("Software update check disabled by policy", log);
         Assert.DoesNotContain("Update check", log);
     }
