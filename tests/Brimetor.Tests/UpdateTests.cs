@@ -20,6 +20,11 @@ public sealed class UpdateTests(AddInFixture addIn)
         Assert.True(ribbon.GetUpdateEnabled(null));
         Assert.Equal("Nouvelle version disponible", ribbon.GetUpdateLabel(null));
         Assert.Equal("Version installée : 1.0.0\nVersion disponible : 1.1.0", ribbon.GetUpdateSupertip(null));
+
+        // A version published without a build number is shown with one.
+        Assert.True(UpdateManifest.TryParse("""{"version":"1.1","downloadUrl":"https://mises-a-jour.example/a.zip"}""", out var sansBuild));
+        Ribbon.ShowUpdate(sansBuild);
+        Assert.Equal("Version installée : 1.0.0\nVersion disponible : 1.1.0", ribbon.GetUpdateSupertip(null));
     }
 
     [Fact]

@@ -41,7 +41,8 @@ public sealed class UpdateManifest
             {
                 return false;
             }
-            manifest = new UpdateManifest(version, uri);
+            // Kept with a build number, so a "1.1" manifest still shows as major.minor.build.
+            manifest = new UpdateManifest(Normalize(version), uri);
             return true;
         }
         catch (JsonException)
