@@ -71,8 +71,9 @@ public sealed class VacancesTests : IDisposable
         Assert.Equal("embedded", broken.Origine);
         Assert.Contains(Path.Combine(_folder, "vacances.json"), broken.Avertissement);
 
-        Assert.True(VacancesDonnees.TryParse("""{"revision":2,"dateRevision":"2026-12-01","zones":[""" + Zone + "]}", out var newer, out _));
-        Assert.True(Store.SaveIfNewer("""{"revision":2,"dateRevision":"2026-12-01","zones":[""" + Zone + "]}", newer));
+        var json = """{"revision":2,"dateRevision":"2026-12-01","zones":[""" + Zone + "]}";
+        Assert.True(VacancesDonnees.TryParse(json, out var newer, out _));
+        Assert.True(Store.SaveIfNewer(json, newer));
         var cache = Store.Load();
         Assert.Equal(("cache", 2, "2026-12-01"), (cache.Origine, cache.Donnees.Revision, cache.Donnees.DateRevision?.ToString("yyyy-MM-dd")));
     }
