@@ -27,7 +27,7 @@ if ! cmp -s "$state/cert.pem" "/usr/local/share/ca-certificates/$host.crt"; then
   cert-sync --quiet /etc/ssl/certs/ca-certificates.crt
 fi
 
-sed 's/^  "revision": 1,$/  "revision": 2,/' "$here/../../002_BrimetorCalendrier/src/Data/vacances.json" > "$here/data/vacances.json"
+sed 's/^  "revision": 1,$/  "revision": 2,/' "$here/../../Brimetor.Calendrier/src/Data/vacances.json" > "$here/data/vacances.json"
 
 cd "$here"
 nohup openssl s_server -quiet -WWW -accept 443 -cert "$state/cert.pem" -key "$state/key.pem" > "$state/server.log" 2>&1 &
