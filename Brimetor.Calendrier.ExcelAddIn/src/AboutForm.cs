@@ -101,7 +101,7 @@ internal sealed class AboutForm : Form
         };
         panel.Controls.Add(titleLabel);
         panel.Controls.Add(versionLabel);
-        panel.Controls.Add(CreateLink("Site web : https://brimetor.example/", "https://brimetor.example/"));
+        panel.Controls.Add(CreateLink("Site web : " + Links.Website, Links.Website));
         panel.Controls.Add(_checkButton);
         panel.Controls.Add(_updateStatus);
         panel.Controls.Add(_downloadLink);
@@ -197,7 +197,7 @@ internal sealed class AboutForm : Form
         // Clearing before adding keeps exactly one link spanning the whole text when a check is
         // repeated.
         _downloadLink.Links.Clear();
-        var link = _downloadLink.Links.Add(0, text.Length, url);
+        _downloadLink.Links.Add(0, text.Length, url);
         // Removing before adding keeps a single handler, so repeated checks never open the URL
         // more than once per click.
         _downloadLink.LinkClicked -= OnDownloadLinkClicked;
