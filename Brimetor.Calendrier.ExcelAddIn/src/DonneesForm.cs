@@ -296,7 +296,7 @@ sealed class DonneesForm : Form
         {
             // Reprise is the day classes resume, so the last day of holidays shown is one day
             // earlier.
-            _periodesGrid.Rows.Add(periode.Nom, periode.Debut.ToString("d"), (periode.Reprise.AddDays(-1)).ToString("d"));
+            _periodesGrid.Rows.Add(periode.Nom, periode.Debut.ToString("d"), periode.Reprise.AddDays(-1).ToString("d"));
         }
 
         ClearSelection(_periodesGrid);
