@@ -41,7 +41,7 @@ sealed class DonneesForm : Form
         // Vacances scolaires.
         _vacancesInfo = new Label { AutoSize = true, Dock = DockStyle.Top, Padding = new Padding(0, 0, 0, 8) };
 
-        // Zone share fill weights 30/35/35 of the width; the periods grid uses 40/30/30 so holiday
+        // The zones grid splits its width by fill weights 30/35/35; the periods grid uses 40/30/30 so holiday
         // names get the widest column.
         _zonesGrid = CreateGrid("Zone", "Couvert du", "Couvert jusqu'au");
         _zonesGrid.Columns[0].FillWeight = 30f;
