@@ -20,7 +20,7 @@ public sealed class UpdateManifest
     /// <summary>True si le manifeste annonce une version plus récente que la version installée.</summary>
     public bool IsNewerThan(Version current)
     {
-        return Normalize(Version) > Normalize(current);
+        return Version > Normalize(current);
     }
 
     /// <summary>Analyse et valide un manifeste JSON. Retourne false si invalide ou hors domaine de confiance.</summary>
