@@ -20,7 +20,7 @@ public sealed class VacancesTests : IDisposable
 
     private VacancesStore Store => new(Path.Combine(_folder, "vacances.json"));
 
-    private static VacancesCalendrier Calendrier => new VacancesStore("absent.json").Load().Donnees.ToCalendrier();
+    private static readonly VacancesCalendrier Calendrier = new VacancesStore("absent.json").Load().Donnees.ToCalendrier();
 
     [Fact]
     public void NameOfTheHolidaysHoldingTheDay()
